@@ -335,13 +335,20 @@ namespace QuaraNo.Common.WebDav
             var requestMessage = new HttpRequestMessage(new HttpMethod("PROPFIND"), uri);
             AppendAuthentication(requestMessage);
 
-            // Receive a response
-            var response = GetResponse(requestMessage);
+            try
+            {
+                // Receive a response
+                var response = GetResponse(requestMessage);
 
-            // Deserialize response
-            var deserializeResponse = new XmlHelper().Deserialize<MultiStatus>(response);
+                // Deserialize response
+                var deserializeResponse = new XmlHelper().Deserialize<MultiStatus>(response);
 
-            return deserializeResponse.response.Count > 0;
+                return deserializeResponse.response.Count > 0;
+            }
+            catch
+            {
+                return false;
+            }
         }
 
         /// <summary>
