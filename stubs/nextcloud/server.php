@@ -9,7 +9,8 @@ if (($_SERVER['HTTP_AUTHORIZATION'] ?? '') !== 'Bearer ' . getenv('NEXTCLOUD_APP
 }
 
 $data = getenv('NEXTCLOUD_DATA');
-is_dir($data . '/' . getenv('NEXTCLOUD_USER')) || mkdir($data . '/' . getenv('NEXTCLOUD_USER'), 0777, true);
+$userFolder = $data . '/' . getenv('NEXTCLOUD_USER');
+is_dir($userFolder) || mkdir($userFolder, 0777, true);
 
 $server = new \Sabre\DAV\Server(new \Sabre\DAV\FS\Directory($data));
 $server->setBaseUri('/remote.php/dav/files/');
