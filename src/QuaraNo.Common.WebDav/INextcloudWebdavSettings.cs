@@ -4,7 +4,7 @@ namespace QuaraNo.Common.WebDav
     {
         /// <summary>
         /// Base URI for your usecase, it will depend upon your NextCloud server host address.
-        /// For example for your hostIn a local setup, we might have
+        /// For example, in a local setup we might have
         /// 
         ///     http://localhost:8080/remote.php/dav/files/
         /// </summary>
