@@ -297,8 +297,8 @@ namespace QuaraNo.Common.WebDav
         /// <param name="requestMessage"></param>
         protected virtual void AppendAuthentication(HttpRequestMessage requestMessage)
         {
-            var password = this.Settings.AccountAppPassword;
-            if (password != null && !string.IsNullOrEmpty(password))
+            var password = Settings.AccountAppPassword;
+            if (!string.IsNullOrEmpty(password))
             {
                 requestMessage.Headers.Authorization = new AuthenticationHeaderValue(
                     "Bearer", 
